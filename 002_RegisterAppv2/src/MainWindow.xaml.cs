@@ -62,6 +62,11 @@ namespace RegisterApp_v2
 
         private void loadButton_Click(object sender, RoutedEventArgs e)
         {
+            // Without arguments there is no MainApp and nothing to register.
+            if (app == null)
+            {
+                return;
+            }
             progressBar.Visibility = System.Windows.Visibility.Visible;
             app.register();
             return;
@@ -75,6 +80,12 @@ namespace RegisterApp_v2
 
         private void closeButton_Click(object sender, RoutedEventArgs e)
         {
+            // Without arguments there is no MainApp; 1 is its exit code for a close before any run.
+            if (app == null)
+            {
+                Application.Current.Shutdown(1);
+                return;
+            }
             app.CloseApp();
         }
 
