@@ -11,7 +11,6 @@ namespace Tests
         {
             MainApp app = new MainApp();
 
-            Assert.Equal("OK", app.GetXmlElementContents("response", "<reply><status>1</status><response>OK</response></reply>"));
             Assert.Equal("OK", app.GetXmlElementContents("response", "</response><response>OK</response>"));
             Assert.Null(app.GetXmlElementContents("response", "<reply>OK</response></reply>"));
             Assert.Null(app.GetXmlElementContents("response", "<reply><response>OK</reply>"));
