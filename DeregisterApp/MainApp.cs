@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Text;
@@ -472,8 +471,7 @@ namespace DeregisterApp
 
             // Output is read to the end before WaitForExit. Otherwise a child that fills the pipe
             // buffer and the wait would block each other.
-            StreamReader sr1 = proc.StandardOutput;
-            pOutput = sr1.ReadToEnd();
+            pOutput = proc.StandardOutput.ReadToEnd();
             incProgress(1);
 
 
@@ -521,8 +519,7 @@ namespace DeregisterApp
             {
                 return null;
             }
-            string data = xml.Substring(contStart, contLen);
-            return data;
+            return xml.Substring(contStart, contLen);
         }
 
         /// <summary>
@@ -590,7 +587,7 @@ namespace DeregisterApp
 
             // ASCII turns any non-ASCII character into '?'. ContentLength below must equal this
             // byte count.
-            byte[] paramBytes = Encoding.ASCII.GetBytes(urlParams.ToArray());
+            byte[] paramBytes = Encoding.ASCII.GetBytes(urlParams);
             WebRequest req = null;
             Stream st = null;
             WebResponse resp = null;

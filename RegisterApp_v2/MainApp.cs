@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Text;
@@ -331,8 +330,7 @@ namespace RegisterApp_v2
 
             // Output is read to the end before WaitForExit. Otherwise a child that fills the pipe
             // buffer and the wait would block each other.
-            StreamReader sr1 = proc.StandardOutput;
-            pOutput = sr1.ReadToEnd();
+            pOutput = proc.StandardOutput.ReadToEnd();
             incProgress(1);
 
             proc.WaitForExit();
@@ -378,8 +376,7 @@ namespace RegisterApp_v2
             {
                 return null;
             }
-            string data = xml.Substring(contStart, contLen);
-            return data;
+            return xml.Substring(contStart, contLen);
         }
 
         /// <summary>
@@ -452,7 +449,7 @@ namespace RegisterApp_v2
                                                             HttpUtility.UrlEncode(AltSoftwareId));
 
             // ContentLength below must equal this byte count.
-            byte[] paramBytes = Encoding.ASCII.GetBytes(urlParams.ToArray());
+            byte[] paramBytes = Encoding.ASCII.GetBytes(urlParams);
             WebRequest req = null;
             Stream st = null;
             WebResponse resp = null;
